@@ -1,0 +1,44 @@
+using System;
+
+namespace Viking.Tests
+{
+    /// <summary>
+    /// Runs a part of a test in an AppDomain of its own, with its own config file
+    /// </summary>
+    internal static class TestDomain
+    {
+        public static string VikingConfig(bool useServer, string location)
+        {
+            return "<configuration><configSections><section name=\"viking\" type=\"Viking.FrameworkConfiguration, Viking\"/></configSections>"
+                + "<viking><log useServer=\"" + useServer.ToString().ToLower() + "\" location=\"" + location + "\"/></viking></configuration>";
+        }
+
+        public static string Argument
+        {
+            get { return (string)AppDomain.CurrentDomain.GetData("argument"); }
+        }
+
+        public static string Result
+        {
+            set { AppDomain.CurrentDomain.SetData("result", value); }
+        }
+
+        public static string Run(string configurationFile, string argument, CrossAppDomainDelegate action)
+        {
+            AppDomainSetup setup = new AppDomainSetup();
+            setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
+            setup.ConfigurationFile = configurationFile;
+            AppDomain domain = AppDomain.CreateDomain("test", null, setup);
+            try
+            {
+                domain.SetData("argument", argument);
+                domain.DoCallBack(action);
+                return (string)domain.GetData("result");
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+    }
+}
