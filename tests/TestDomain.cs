@@ -23,15 +23,21 @@ namespace Viking.Tests
             set { AppDomain.CurrentDomain.SetData("result", value); }
         }
 
-        public static string Run(string configurationFile, string argument, CrossAppDomainDelegate action)
+        public static AppDomain Create(string configurationFile, string argument)
         {
             AppDomainSetup setup = new AppDomainSetup();
             setup.ApplicationBase = AppDomain.CurrentDomain.BaseDirectory;
             setup.ConfigurationFile = configurationFile;
             AppDomain domain = AppDomain.CreateDomain("test", null, setup);
+            domain.SetData("argument", argument);
+            return domain;
+        }
+
+        public static string Run(string configurationFile, string argument, CrossAppDomainDelegate action)
+        {
+            AppDomain domain = Create(configurationFile, argument);
             try
             {
-                domain.SetData("argument", argument);
                 domain.DoCallBack(action);
                 return (string)domain.GetData("result");
             }

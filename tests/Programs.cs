@@ -1,0 +1,23 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Viking.Tests
+{
+    /// <summary>
+    /// Starts a program of this repository from its build folder and waits for its first line
+    /// </summary>
+    internal static class Programs
+    {
+        public static Process Start(string runner, string project, string targetFramework, string program, string arguments)
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", project, "bin", "Debug", targetFramework);
+            ProcessStartInfo info = new ProcessStartInfo(runner, "\"" + Path.Combine(folder, program) + "\" " + arguments);
+            info.UseShellExecute = false;
+            info.RedirectStandardOutput = true;
+            Process process = Process.Start(info);
+            process.StandardOutput.ReadLine();
+            return process;
+        }
+    }
+}
