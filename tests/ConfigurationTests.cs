@@ -24,7 +24,7 @@ namespace Viking.Tests
             string appConfig = Path.Combine(folder, "app.config");
             File.WriteAllText(appConfig, "<configuration><appSettings><add key=\"viking/eap/configuration\" value=\"" + vikingFile + "\"/></appSettings></configuration>");
 
-            Assert.Equal("True tcp://localhost:5721/External", TestDomain.Run(appConfig, null, ReadLogSection));
+            Assert.Equal("True tcp://localhost:5721/External", TestDomain.Run(appConfig, ReadLogSection));
         }
 
         private static void ReadLogSection()

@@ -33,9 +33,9 @@ namespace Viking.Tests
             return domain;
         }
 
-        public static string Run(string configurationFile, string argument, CrossAppDomainDelegate action)
+        public static string Run(string configurationFile, CrossAppDomainDelegate action)
         {
-            AppDomain domain = Create(configurationFile, argument);
+            AppDomain domain = Create(configurationFile, null);
             try
             {
                 domain.DoCallBack(action);
