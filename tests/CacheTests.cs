@@ -13,6 +13,8 @@ namespace Viking.Tests
             cache.Add("key", "value");
             Assert.Equal("value", cache.Get("key"));
             Assert.Equal("value", cache["key"]);
+            cache.Add("key", "other");
+            Assert.Equal("other", cache.Get("key"));
 
             cache.Remove("key");
             Assert.Null(cache.Get("key"));
@@ -25,6 +27,17 @@ namespace Viking.Tests
             cache.Add("key", "value");
             Thread.Sleep(50);
             Assert.Null(cache["key"]);
+        }
+
+        [Fact]
+        public void ReplacedItemIsNotRemovedByTheTimerOfTheOldOne()
+        {
+            Cache<string> cache = new Cache<string>(5);
+            cache.Add("key", "old");
+            Thread.Sleep(4000);
+            cache.Add("key", "new");
+            Thread.Sleep(4500);
+            Assert.Equal("new", cache["key"]);
         }
     }
 }

@@ -65,6 +65,7 @@ namespace Viking.Tests
                 Assert.Equal(users.Bob, DataHelper.GetGuid(command));
 
                 Assert.Equal(Guid.Empty, DataHelper.GetGuid(connection.CreateCommand("SELECT Id FROM Users WHERE Name = 'Eve'")));
+                Assert.Equal(Guid.Empty, DataHelper.GetGuid(connection.CreateCommand("SELECT NULL")));
                 connection.CloseConnection();
             }
         }
@@ -77,6 +78,7 @@ namespace Viking.Tests
                 connection.OpenConnection();
                 List<Guid> ids = DataHelper.GetGuidList(connection.CreateCommand("SELECT Id FROM Users ORDER BY Name"));
                 Assert.Equal(new[] { users.Ann, users.Bob }, ids);
+                Assert.Equal(new[] { Guid.Empty }, DataHelper.GetGuidList(connection.CreateCommand("SELECT NULL")));
 
                 SqlCommand command = connection.CreateCommand("SELECT COUNT(*) FROM Users WHERE Id IN (" + DataHelper.ToStringList(ids) + ")");
                 Assert.Equal(2L, command.ExecuteScalar());

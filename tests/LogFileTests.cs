@@ -41,5 +41,20 @@ namespace Viking.Tests
             Assert.Equal(513, lines.Length);
             Assert.Equal("line 512", lines[512]);
         }
+
+        [Fact]
+        public void LinesFromSeveralThreadsAreAllWritten()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".log");
+            Thread[] threads = new Thread[4];
+            for (int t = 0; t < threads.Length; t++)
+            {
+                threads[t] = new Thread(() => { LogFile log = new LogFile(path); for (int i = 0; i < 5000; i++) log.WriteLine("line " + i); });
+                threads[t].Start();
+            }
+            foreach (Thread thread in threads) thread.Join();
+
+            Assert.Equal(20000, WaitForLines(path, 20000).Length);
+        }
     }
 }

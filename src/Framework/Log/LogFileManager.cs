@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Timers;
 
 namespace Viking.Log
@@ -28,6 +29,7 @@ namespace Viking.Log
             SendEvents();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddTrace(string filePath, string message)
         {
             if (!buffer.ContainsKey(filePath))
@@ -44,6 +46,7 @@ namespace Viking.Log
                 }
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void SendEvents()
         {
             foreach (string filePath in buffer.Keys)
@@ -51,6 +54,7 @@ namespace Viking.Log
                 SendEvents(filePath);
             }
         }
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void SendEvents(string filePath)
         {
             FileBuffer fb = buffer[filePath];

@@ -50,7 +50,7 @@ namespace Viking.Xml
 			get
 			{
 				xd=HttpContext.Current.Cache[cacheKey] as XmlDocument;
-				if(HttpContext.Current.Cache[cacheKey]==null) {
+				if(xd==null) {
 					xd =new XmlDocument();
                     xd.XmlResolver = null;
                     xd.Load(path);

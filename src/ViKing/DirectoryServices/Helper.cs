@@ -3,6 +3,7 @@ using System.Collections;
 using System.DirectoryServices;
 using System.Net.NetworkInformation;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Viking.DirectoryServices
 {
@@ -133,11 +134,11 @@ namespace Viking.DirectoryServices
                 for (int i = 0 ; i < res.Properties["MemberOf"].Count ; i++)
                 {
                     string current = res.Properties["MemberOf"][i].ToString();
-                    string groupName = current.Substring(current.IndexOf("=") + 1, current.IndexOf(",") - current.IndexOf("=") - 1);
+                    string groupName = Regex.Split(current, @"(?<!\\),")[0].Substring(current.IndexOf("=") + 1).Replace("\\,", ",");
                     groups.AppendFormat("|{0}", groupName);
                 }
-                string[] parts = res.Path.Split('/')[2].Split(',');
-                string logonName = parts[0].Split('=')[1];
+                string[] parts = Regex.Split(res.Path.Split('/')[2], @"(?<!\\),"); // "\," is a comma inside a name
+                string logonName = parts[0].Split('=')[1].Replace("\\,", ",");
                 // domain
                 string domain = string.Empty;
                 for (int i = parts.Length - 1 ; parts[i].StartsWith("DC=") ; i--)

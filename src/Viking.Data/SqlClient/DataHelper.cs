@@ -29,7 +29,7 @@ namespace Viking.Data.SqlClient
         public static Guid GetGuid(SqlCommand cmd)
         {
             object result = cmd.ExecuteScalar();
-            if (result != null) return new Guid(result.ToString());
+            if (result != null && result != DBNull.Value) return new Guid(result.ToString());
             return Guid.Empty;
         }
 
@@ -45,7 +45,7 @@ namespace Viking.Data.SqlClient
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
                 string strId = dr[0].ToString();
-                list.Add(new Guid(strId));
+                list.Add(dr[0] != DBNull.Value ? new Guid(strId) : Guid.Empty);
             }
             return list;
         }

@@ -113,7 +113,7 @@ namespace Viking.Data.CSV
                 }
 
                 string line = content;
-                while (!line.EndsWith('"'.ToString()) || line.EndsWith('"'.ToString() + '"'.ToString()))
+                while ((content.Length - 1 - content.Substring(1).TrimEnd('"').Length) % 2 == 0) // un nombre impair de guillemets termine le champ
                 {
                     i++;
                     if (i == lineItems.Length)

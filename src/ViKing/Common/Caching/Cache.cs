@@ -31,7 +31,7 @@ namespace Viking.Caching
             {
                 CacheItem<T> cacheItem = new CacheItem<T>(key, item, DateTime.Now.AddSeconds(expirationDelay), useWeakReferences);
                 cacheItem.ItemExpired += OnItemExpired;
-                BaseAdd(key, cacheItem);
+                BaseSet(key, cacheItem);
             }
         }
 
@@ -40,7 +40,7 @@ namespace Viking.Caching
             CacheItem<T> cacheItem = (CacheItem<T>)sender;
             lock (padLock)
             {
-                BaseRemove(cacheItem.Key);
+                if (BaseGet(cacheItem.Key) == cacheItem) BaseRemove(cacheItem.Key);
             }
         }
 
