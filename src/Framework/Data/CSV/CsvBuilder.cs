@@ -23,9 +23,9 @@ namespace Viking.Data.CSV
                     sb = new StringBuilder();
                     foreach (DataColumn dataColumn in dt.Columns)
                     {
-                        sb.AppendFormat("{0}{1}", dataColumn.ColumnName, ';');
+                        sb.AppendFormat("{0}{1}", dataColumn.ColumnName, CsvSettings.CellToken);
                     }
-                    sw.Write(sb.ToString().TrimEnd(';') + "\r\n");
+                    sw.Write(sb.ToString().TrimEnd(CsvSettings.CellToken) + CsvSettings.EndOfLineToken);
                 }
                 foreach (DataRow dataRow in dt.Rows)
                 {
@@ -44,18 +44,18 @@ namespace Viking.Data.CSV
                         string dataItem = null;
                         if (dataRow.ItemArray[i] is DBNull)
                         {
-                            sb.Append(';'.ToString());
+                            sb.Append(CsvSettings.CellToken.ToString());
                         }
                         else
                         {
-                            dataItem = dataRow.ItemArray[i].ToString().Replace('"'.ToString(), '"'.ToString() + '"'.ToString());
-                            string quote_format = "{0}"+';'.ToString();
+                            dataItem = dataRow.ItemArray[i].ToString().Replace(CsvSettings.StringToken.ToString(), CsvSettings.StringToken.ToString() + CsvSettings.StringToken.ToString());
+                            string quote_format = "{0}"+CsvSettings.CellToken.ToString();
                             if (quotedFields != null)
                             {
                                 foreach (string str in quotedFields)
                                 {
                                     if (dt.Columns[i].ColumnName.ToUpper() == str.ToUpper())
-                                        quote_format = '"'.ToString() + "{0}" + '"'.ToString() + ';'.ToString();
+                                        quote_format = CsvSettings.StringToken.ToString() + "{0}" + CsvSettings.StringToken.ToString() + CsvSettings.CellToken.ToString();
                                 }
                             }
                             sb.AppendFormat(quote_format, dataItem);
@@ -64,7 +64,7 @@ namespace Viking.Data.CSV
                     // Remove tailling ';'
                     if (sb.Length > 0)
                         sb.Remove(sb.Length - 1, 1);
-                    sw.Write(sb.ToString() + "\r\n");
+                    sw.Write(sb.ToString() + CsvSettings.EndOfLineToken);
                 }
             }
         }

@@ -97,13 +97,13 @@ namespace Viking.Data.CSV
         {
             currentRowContent = new List<string>();
             if (currentLine >= lines.Count) return false;
-            string[] lineItems = lines[currentLine].Split(';');
+            string[] lineItems = lines[currentLine].Split(CsvSettings.CellToken);
             string content;
 
             for (int i = 0; i < lineItems.Length; i++)
             {
                 content = lineItems[i];
-                if (!content.StartsWith('"'.ToString()))
+                if (!content.StartsWith(CsvSettings.StringToken.ToString()))
                 {
                     if (content == string.Empty)
                         currentRowContent.Add(null);
@@ -113,24 +113,24 @@ namespace Viking.Data.CSV
                 }
 
                 string line = content;
-                while ((content.Length - 1 - content.Substring(1).TrimEnd('"').Length) % 2 == 0) // un nombre impair de guillemets termine le champ
+                while ((content.Length - 1 - content.Substring(1).TrimEnd(CsvSettings.StringToken).Length) % 2 == 0) // un nombre impair de guillemets termine le champ
                 {
                     i++;
                     if (i == lineItems.Length)
                     {
                         currentLine++;
                         i = 0;
-                        lineItems = lines[currentLine].Split(';');
-                        line = "\r\n" + lineItems[i];
+                        lineItems = lines[currentLine].Split(CsvSettings.CellToken);
+                        line = CsvSettings.EndOfLineToken + lineItems[i];
                     }
                     else if (i > 0)
-                        line = ';' + lineItems[i];
+                        line = CsvSettings.CellToken + lineItems[i];
                     else
                         line = lineItems[i];
                     content += line;
                 }
 
-                content = content.Substring(1, content.Length - 2).Replace('"'.ToString() + '"'.ToString(), '"'.ToString());
+                content = content.Substring(1, content.Length - 2).Replace(CsvSettings.StringToken.ToString() + CsvSettings.StringToken.ToString(), CsvSettings.StringToken.ToString());
 
                 currentRowContent.Add(content);
             }
