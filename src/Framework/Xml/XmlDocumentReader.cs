@@ -106,11 +106,11 @@ namespace Viking.Xml
         public bool GetBooleanValue(string elementPath)
         {
             string val = this.GetValue(elementPath);
-            bool am = false;
+            bool result = false;
 
-            bool.TryParse(val, out am);
+            bool.TryParse(val, out result);
 
-            return am;
+            return result;
         }
 
         /// <summary>
@@ -121,11 +121,11 @@ namespace Viking.Xml
         public int GetIntValue(string elementPath)
         {
             string val = this.GetValue(elementPath);
-            int id=0;
+            int result=0;
 
-            int.TryParse(val, out id);
+            int.TryParse(val, out result);
 
-            return id;
+            return result;
         }
 	}
 
